@@ -105,9 +105,14 @@ namespace UnityEngine
         /// <summary>Calls the named method, public or private, on every behaviour of this object.</summary>
         public void SendMessage(string methodName)
         {
+            Send(methodName);
+        }
+
+        internal void Send(string methodName, params object[] args)
+        {
             foreach (Component component in components.ToArray())
             {
-                Engine.Send(component, methodName);
+                Engine.Send(component, methodName, args);
             }
         }
     }

@@ -121,10 +121,7 @@ namespace UnityEngine
                 HashSet<Collider> touching = new HashSet<Collider>(colliders.Where(c => c.isTrigger && Overlaps(c, min, max)));
                 foreach (Collider trigger in touching.Where(t => !controller.touching.Contains(t)).ToList())
                 {
-                    foreach (Component component in controller.gameObject.components.ToArray())
-                    {
-                        Engine.Send(component, "OnTriggerEnter", trigger);
-                    }
+                    controller.gameObject.Send("OnTriggerEnter", trigger);
                 }
                 controller.touching = touching;
             }
