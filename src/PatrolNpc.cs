@@ -228,7 +228,8 @@ public class PatrolNpc : MonoBehaviour
 
     void MoveToNextPoint()
     {
-        if (patrolPoints.Length == 0 || agent == null) return;
+        // A single point has nowhere to go, so the guard stays at it.
+        if (patrolPoints.Length <= 1 || agent == null) return;
 
         // If we're at last point, go backwards
         if (currentIndex == patrolPoints.Length - 1)
@@ -468,10 +469,10 @@ public class PatrolNpc : MonoBehaviour
         if (!agent.pathPending && agent.remainingDistance <= agent.stoppingDistance)
         {
             // Start smooth rotation restore coroutine if not already
-            if (rotationRestoreCoroutine == null)
+            if (!isRestoringRotation)
             {
-                // Storing the handle stops a new coroutine from starting every frame while the
-                // agent stays at its target.
+                // The flag stops a new coroutine from starting every frame while the agent stays
+                // at its target; a restore with no duration ends before its handle is stored.
                 rotationRestoreCoroutine = StartCoroutine(RestoreRotationSmooth());
             }
         }

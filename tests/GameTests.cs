@@ -235,6 +235,13 @@ public class GameTests
 
         Assert.Equal(new[] { 0, 1, 2, 1, 0 }, visits.GetRange(0, 5));
         Assert.All(pauses.GetRange(0, 4), pause => Assert.True(pause >= 2f, $"paused {pause} s"));
+
+        // A route of one point: the guard stays at it.
+        Level single = Level.Build();
+        single.patrolRoute.GetChild(2).parent = null;
+        single.patrolRoute.GetChild(1).parent = null;
+        Run(4f);
+        Near(new Vector3(-6f, 0f, 20f), single.patrolGuard.transform.position);
     }
 
     [Fact]
@@ -267,16 +274,21 @@ public class GameTests
     {
         PatrolNpc guard = level.standingGuard;
         guard.maskCheckMode = Mode.IgnoreNone;
+        // Turning home at once must not block the next return.
+        guard.rotationRestoreDuration = 0f;
         Quaternion home = guard.transform.rotation;
-        Place(new Vector3(3f, 0f, 30f));
-        Assert.True(RunUntil(() => Player.triggerMeter == 1, 3f));
-        Near(new Vector3(3f, 0f, 31.5f), guard.transform.position);
+        for (int strikes = 1; strikes <= 2; strikes++)
+        {
+            Place(new Vector3(3f, 0f, 30f));
+            Assert.True(RunUntil(() => Player.triggerMeter == strikes, 3f));
+            Near(new Vector3(3f, 0f, 31.5f), guard.transform.position);
 
-        Player.transform.position = new Vector3(30f, 0f, 0f);
-        Run(8f);
-        Near(new Vector3(0f, 0f, 36f), guard.transform.position);
-        Assert.Equal(home, guard.transform.rotation);
-        Assert.True(guard.GetComponent<UnityEngine.AI.NavMeshAgent>().isStopped);
+            Player.transform.position = new Vector3(30f, 0f, 0f);
+            Run(8f);
+            Near(new Vector3(0f, 0f, 36f), guard.transform.position);
+            Assert.Equal(home, guard.transform.rotation);
+            Assert.True(guard.GetComponent<UnityEngine.AI.NavMeshAgent>().isStopped);
+        }
     }
 
     [Fact]
