@@ -63,12 +63,7 @@ public static class Program
                 player.OnInteract(Context(1f));
                 return true;
             case "wait" when words.Length == 2 && Number(words[1], out float seconds):
-                for (int frame = 0; frame < Math.Round(seconds / FrameTime); frame++)
-                {
-                    Engine.RunFrame(FrameTime);
-                    if (SceneManager.GetActiveScene().name != "Level") return true;
-                }
-                Console.WriteLine(Status(level));
+                if (Wait(seconds)) Console.WriteLine(Status(level));
                 return true;
             case "gizmos" when words.Length == 1:
                 level.patrolGuard.gameObject.SendMessage("OnDrawGizmosSelected");
@@ -77,6 +72,17 @@ public static class Program
             default:
                 return false;
         }
+    }
+
+    /// <summary>Runs frames for the given seconds; false if another scene is loaded on the way.</summary>
+    public static bool Wait(float seconds)
+    {
+        for (int frame = 0; frame < Math.Round(seconds / FrameTime); frame++)
+        {
+            Engine.RunFrame(FrameTime);
+            if (SceneManager.GetActiveScene().name != "Level") return false;
+        }
+        return true;
     }
 
     public static InputAction.CallbackContext Context(object value)

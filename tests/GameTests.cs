@@ -15,14 +15,6 @@ public class GameTests
     private readonly Level level = Level.Build();
     private PlayerController Player { get { return level.player; } }
 
-    private static void Run(float seconds)
-    {
-        for (int frame = 0; frame < Math.Round(seconds / Program.FrameTime); frame++)
-        {
-            Engine.RunFrame(Program.FrameTime);
-        }
-    }
-
     private static bool RunUntil(Func<bool> done, float maxSeconds)
     {
         for (float time = 0f; time < maxSeconds && !done(); time += Program.FrameTime)
@@ -40,7 +32,7 @@ public class GameTests
     private void Place(Vector3 position)
     {
         Player.transform.position = position;
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
     }
 
     private bool HudShows(int index)
@@ -56,7 +48,7 @@ public class GameTests
     public void WalkingMovesAtWalkSpeedOnTheGround()
     {
         Player.OnMove(Program.Context(new Vector2(0f, 1f)));
-        Run(1f);
+        Program.Wait(1f);
 
         Near(new Vector3(0f, 0f, 3f), Player.transform.position);
         Assert.True(Player.GetComponent<CharacterController>().isGrounded);
@@ -66,18 +58,18 @@ public class GameTests
     public void LookingTurnsTheBodyAndTiltsTheCameraWithinNinetyDegrees()
     {
         Player.OnLook(Program.Context(new Vector2(10f, 5f)));
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Player.OnLook(Program.Context(new Vector2(0f, 0f)));
-        Run(0.5f);
+        Program.Wait(0.5f);
 
         float yaw = 20f * MathF.PI / 180f;
         Near(new Vector3(MathF.Sin(yaw), 0f, MathF.Cos(yaw)), Player.transform.forward);
         Assert.Equal(MathF.Sin(10f * MathF.PI / 180f), level.cameraTransform.forward.y, 3);
 
         Player.OnLook(Program.Context(new Vector2(0f, -500f)));
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Player.OnLook(Program.Context(new Vector2(0f, 0f)));
-        Run(0.5f);
+        Program.Wait(0.5f);
         Assert.Equal(-1f, level.cameraTransform.forward.y, 3);
     }
 
@@ -86,17 +78,17 @@ public class GameTests
     {
         CharacterController body = Player.GetComponent<CharacterController>();
         Player.OnCrouch(Program.Context(1f));
-        Run(1f);
+        Program.Wait(1f);
         Assert.Equal(1f, body.height, 2);
         Assert.Equal(0.8f, level.cameraTransform.localPosition.y, 2);
 
         Player.OnMove(Program.Context(new Vector2(0f, 1f)));
-        Run(1f);
+        Program.Wait(1f);
         Assert.Equal(1.5f, Player.transform.position.z, 2);
 
         Player.OnMove(Program.Context(new Vector2(0f, 0f)));
         Player.OnCrouch(Program.Context(1f));
-        Run(1f);
+        Program.Wait(1f);
         Assert.Equal(2f, body.height, 2);
         Assert.Equal(1.6f, level.cameraTransform.localPosition.y, 2);
     }
@@ -105,21 +97,21 @@ public class GameTests
     public void SprintingIsFasterAndDrainsStaminaWhichRefillsToTheMaximum()
     {
         Player.OnSprint(Program.Context(1f));
-        Run(1f);
+        Program.Wait(1f);
         Assert.Equal(100f, Player.CurrentStamina);
 
         Player.OnMove(Program.Context(new Vector2(0f, 1f)));
-        Run(1f);
+        Program.Wait(1f);
         Assert.True(Player.transform.position.z > 5.9f);
         Assert.Equal(80f, Player.CurrentStamina, 1);
         Assert.Equal(0.8f, level.staminaBar.value, 2);
 
         Player.OnCrouch(Program.Context(1f));
-        Run(1f);
+        Program.Wait(1f);
         Assert.Equal(90f, Player.CurrentStamina, 1);
 
         Player.OnSprint(Program.Context(0f));
-        Run(2f);
+        Program.Wait(2f);
         Assert.Equal(100f, Player.CurrentStamina);
         Assert.Equal(1f, level.staminaBar.value);
     }
@@ -137,7 +129,7 @@ public class GameTests
 
         Place(new Vector3(0f, 0f, 1f));
         Player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Assert.Equal(Color.white, level.crosshair.color);
         Assert.False(level.interactionText.activeSelf);
     }
@@ -145,21 +137,21 @@ public class GameTests
     [Fact]
     public void InteractWearsAMaskAndSwapsTheWornOneForTheNext()
     {
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Player.OnInteract(Program.Context(1f));
         Assert.Equal(MaskType.None, Player.CurrentMask);
         Assert.True(HudShows(3));
 
         Place(new Vector3(0f, 0f, 1f));
         Player.OnInteract(Program.Context(1f));
-        Run(0.1f);
+        Program.Wait(0.1f);
         Assert.Equal(MaskType.Worker, Player.CurrentMask);
         Assert.True(HudShows(1));
         Assert.Equal(Color.white, level.crosshair.color);
 
         Place(new Vector3(0f, 0f, 14f));
         Player.OnInteract(Program.Context(1f));
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Assert.Equal(MaskType.Doctor, Player.CurrentMask);
         Assert.True(HudShows(0));
         Collider[] dropped = Physics.OverlapSphere(new Vector3(0f, 0.5f, 15f), 0.1f, ~0);
@@ -195,17 +187,17 @@ public class GameTests
     [Fact]
     public void StrikesLightExclamationsAndThreeEndTheGame()
     {
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         Player.triggerMeter = 1;
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Player.triggerMeter = 2;
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Assert.True(level.exclamations[0].activeSelf && level.exclamations[1].activeSelf);
         Assert.False(level.exclamations[2].activeSelf);
 
         Player.triggerMeter = 3;
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         Assert.Equal("GameOverScene", SceneManager.GetActiveScene().name);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         Assert.True(Cursor.visible);
@@ -240,7 +232,7 @@ public class GameTests
         Level single = Level.Build();
         single.patrolRoute.GetChild(2).parent = null;
         single.patrolRoute.GetChild(1).parent = null;
-        Run(4f);
+        Program.Wait(4f);
         Near(new Vector3(-6f, 0f, 20f), single.patrolGuard.transform.position);
     }
 
@@ -259,9 +251,9 @@ public class GameTests
 
         // Stands where the returning guard would see it.
         Player.transform.position = new Vector3(-3f, 0f, 19f);
-        Run(2.9f);
+        Program.Wait(2.9f);
         Assert.True(canvas.enabled);
-        Run(0.2f);
+        Program.Wait(0.2f);
         Assert.False(canvas.enabled || guard.susCanvas.activeSelf);
 
         Assert.True(RunUntil(() => guard.transform.rotation.Equals(home) || Player.triggerMeter > 1, 5f));
@@ -284,7 +276,7 @@ public class GameTests
             Near(new Vector3(3f, 0f, 31.5f), guard.transform.position);
 
             Player.transform.position = new Vector3(30f, 0f, 0f);
-            Run(8f);
+            Program.Wait(8f);
             Near(new Vector3(0f, 0f, 36f), guard.transform.position);
             Assert.Equal(home, guard.transform.rotation);
             Assert.True(guard.GetComponent<UnityEngine.AI.NavMeshAgent>().isStopped);
@@ -294,7 +286,7 @@ public class GameTests
     [Fact]
     public void GizmoDrawsTheViewSphereAndConeEdges()
     {
-        Run(Program.FrameTime);
+        Program.Wait(Program.FrameTime);
         TextWriter console = Console.Out;
         StringWriter drawn = new StringWriter();
         Console.SetOut(drawn);
@@ -321,7 +313,7 @@ public class GameTests
         level.patrolGuard.maskCheckMode = mode;
         Engine.SetField(Player, "currentMask", worn);
         Place(new Vector3(0f, 0f, 16f));
-        Run(2f);
+        Program.Wait(2f);
         Assert.Equal(spotted ? 1 : 0, Player.triggerMeter);
     }
 
@@ -334,7 +326,7 @@ public class GameTests
     {
         level.standingGuard.maskCheckMode = Mode.IgnoreNone;
         Place(new Vector3(x, 0f, z));
-        Run(1.5f);
+        Program.Wait(1.5f);
         Assert.Equal(spotted ? 1 : 0, Player.triggerMeter);
     }
 }
