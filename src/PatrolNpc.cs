@@ -82,7 +82,7 @@ public class PatrolNpc : MonoBehaviour
         canvas = GetComponentInChildren<Canvas>();
         if(susCanvas!=null)
         {
-            susCanvas.gameObject.SetActive(false);
+            susCanvas.SetActive(false);
         }
         player = FindFirstObjectByType<PlayerController>();
         // Throws if no PlayerController exists in the scene, since player is dereferenced without
@@ -368,7 +368,7 @@ public class PatrolNpc : MonoBehaviour
             {
                 if (susCanvas != null)
                 {
-                    susCanvas.gameObject.SetActive(true);
+                    susCanvas.SetActive(true);
                 }
                 if (susClip != null)
                 {
@@ -420,7 +420,7 @@ public class PatrolNpc : MonoBehaviour
         }
         if (susCanvas != null)
         {
-            susCanvas.gameObject.SetActive(false);
+            susCanvas.SetActive(false);
         }
 
         state = NpcState.Returning;

@@ -55,7 +55,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public Transform transform { get; }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get; private set; } = true;
 
         internal bool activeInHierarchy
