@@ -71,7 +71,6 @@ public class PatrolNpc : MonoBehaviour
     /// </summary>
     public int triggerMeter;
 
-    private Coroutine rotationRestoreCoroutine = null;
     private bool isRestoringRotation = false;
 
     void Start()
@@ -472,8 +471,8 @@ public class PatrolNpc : MonoBehaviour
             if (!isRestoringRotation)
             {
                 // The flag stops a new coroutine from starting every frame while the agent stays
-                // at its target; a restore with no duration ends before its handle is stored.
-                rotationRestoreCoroutine = StartCoroutine(RestoreRotationSmooth());
+                // at its target.
+                StartCoroutine(RestoreRotationSmooth());
             }
         }
     }
@@ -523,7 +522,6 @@ public class PatrolNpc : MonoBehaviour
 
         waitTimer = 0f;
         state = NpcState.Patrol;
-        rotationRestoreCoroutine = null;
         isRestoringRotation = false;
         Debug.Log("Resumed patrol/home (rotation restored).");
     }
